@@ -1066,7 +1066,7 @@ namespace CpuCores
         {
             try
             {
-                File.Delete(Path.Combine(ConfigManager.steampath, "config ", "config.vdf"));
+                File.Delete(Path.Combine(ConfigManager.steampath, "config", "config.vdf"));
                 System.Windows.MessageBox.Show((string)System.Windows.Application.Current.FindResource("TEXT_POPUP_STEAM_RESET"), (string)System.Windows.Application.Current.FindResource("TITLE_POPUP_STEAM_RESET"));
             }
             catch { }
@@ -1109,7 +1109,7 @@ namespace CpuCores
                         // Keeps the first name and icon so the entry can be reset after the user
                         // edits them.
                         gameInfo.OriginalDisplayname = gameInfo.FullDisplayName;
-                        gameInfo.OriginalLargeImageLocation = gameInfo.OriginalImageLocation = gameInfo.OriginalLargeImageLocation;
+                        gameInfo.OriginalLargeImageLocation = gameInfo.OriginalImageLocation = gameInfo.LargeImageLocation;
 
                         this.NonSteamGameList.Add(gameInfo);
                     }

@@ -2,6 +2,7 @@ namespace Encryption
 {
     using CpuCores;
     using CpuCores.Config;
+    using CpuCores.Services;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
