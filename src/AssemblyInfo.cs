@@ -31,3 +31,4 @@ using System.Runtime.InteropServices;
 //
 [assembly: AssemblyVersion("1.8.2.0")]
 [assembly: AssemblyFileVersion("1.8.2.0")]
+[assembly: InternalsVisibleTo("CpuCores.Tests")]
