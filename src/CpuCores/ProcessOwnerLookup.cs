@@ -1,3 +1,4 @@
+using System;
 using System.Management;
 
 namespace CpuCores
@@ -5,18 +6,16 @@ namespace CpuCores
     public static class ProcessOwnerLookup
     {
         /// <summary>
-        /// The owner of a process as DOMAIN\user, through WMI; empty when WMI gives none.
+        /// The owner of a process as DOMAIN\user, through WMI's Win32_Process.GetOwner; empty when
+        /// WMI gives none. A process that has ended throws.
         /// </summary>
         public static string GetProcessOwner(int processId)
         {
-            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessId = " + processId))
+            using (ManagementObject process = new ManagementObject("Win32_Process.Handle='" + processId + "'"))
             {
-                foreach (ManagementObject process in searcher.Get())
-                {
-                    object[] owner = new object[2];
-                    if (System.Convert.ToInt32(process.InvokeMethod("GetOwner", owner)) == 0)
-                        return owner[1] + "\\" + owner[0];
-                }
+                object[] owner = new object[2];
+                if (Convert.ToInt32(process.InvokeMethod("GetOwner", owner)) == 0)
+                    return owner[1] + "\\" + owner[0];
             }
             return "";
         }
