@@ -800,7 +800,7 @@ namespace CpuCores
                     bool show = true;
 
                     // do not display processes related to cpucores
-                    if (process.ProcessName == "cpucores" || process.ProcessName == "cpucore-launcher")
+                    if (process.ProcessName.ToLower() == "cpucores" || process.ProcessName.ToLower() == "cpucore-launcher")
                         show = false;
 
                     if (show)

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Resources;
 using System.Xml.Linq;
+using CpuCores.Config;
 using Xunit;
 
 namespace CpuCores.Tests
@@ -43,6 +45,24 @@ namespace CpuCores.Tests
                 Assert.True(englishKeys.SequenceEqual(keys), "Keys of " + code + " differ from EN");
                 Assert.True(Text(strings, "TEXT_FILTER_MESSAGE").Count(c => c == '#') == 2, code + ": TEXT_FILTER_MESSAGE needs two '#'");
                 Assert.True(Text(strings, "TEXT_BTN_PROCESS_LABEL").Count(c => c == '#') == 1, code + ": TEXT_BTN_PROCESS_LABEL needs one '#'");
+            }
+        }
+
+        [Fact]
+        public void StartupWindowAndDictionariesAreCompiledWhereTheProgramLooksForThem()
+        {
+            string[] names;
+            using (Stream stream = typeof(ConfigManager).Assembly.GetManifestResourceStream("CpuCores.g.resources"))
+            using (ResourceReader reader = new ResourceReader(stream))
+            {
+                names = reader.Cast<System.Collections.DictionaryEntry>().Select(entry => (string)entry.Key).ToArray();
+            }
+
+            // App.xaml's StartupUri="MainWindow.xaml" resolves against the application root.
+            Assert.Contains("mainwindow.baml", names);
+            foreach (string code in Codes)
+            {
+                Assert.Contains("resources/localization-" + code.ToLowerInvariant() + ".baml", names);
             }
         }
     }
