@@ -55,6 +55,7 @@ namespace CpuCores
         private ConfigManager configManager;
         private GameList gamesList;
         private ProcessList processList;
+        private readonly object processTabLock = new object();
         private GameList nonSteamGameList;
 
         // app ids which are already shown in the games list
@@ -599,7 +600,7 @@ namespace CpuCores
 
 
                     // update search count message
-                    this.gamesCountLabel.Content =  GamesList.Count.ToString() + " of " + GamesList.Count.ToString() + " shown";
+                    this.gamesCountLabel.Content =  GamesList.Count(_ => !_.hiddenByFilter).ToString() + " of " + GamesList.Count.ToString() + " shown";
                 }
                 else
                 {
@@ -771,7 +772,8 @@ namespace CpuCores
 
         private void refreshProcessTab()
         {
-            Thread th = new Thread(delegate () { this.updateProcessTab(); });
+            // One refresh at a time, so two never clear and fill the list together.
+            Thread th = new Thread(delegate () { lock (this.processTabLock) this.updateProcessTab(); });
             th.IsBackground = true;
             th.Start();
         }
@@ -1221,6 +1223,7 @@ namespace CpuCores
                     // the Run entry points to the old path.
                     key.SetValue("CPUCores", Assembly.GetExecutingAssembly().Location);
                 }
+                key.Close();
             }
             catch { }
         }

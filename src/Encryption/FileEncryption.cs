@@ -60,9 +60,8 @@ namespace Encryption
             catch (Exception exception)
             {
                 Trace.WriteLine(exception.ToString());
+                return new byte[0];
             }
-			// After a decryption error this returns whatever plaintext was already written, which
-			// may be partial or empty.
 			return memoryStream.ToArray();
 		}
 

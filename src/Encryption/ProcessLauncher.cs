@@ -133,10 +133,17 @@ namespace Encryption
                                     where !existingProcesses.Contains(p.Id)
                                     select p)
                                 {
-                                    // If a process exits before its name is read, the exception
-                                    // ends the whole scan pass, and settings are still reapplied
-                                    // below.
-                                    string processName = newProcess.ProcessName;
+                                    // A process that exits before its name is read is skipped, and
+                                    // the rest of the pass goes on.
+                                    string processName;
+                                    try
+                                    {
+                                        processName = newProcess.ProcessName;
+                                    }
+                                    catch
+                                    {
+                                        continue;
+                                    }
                                     try
                                     {
                                         // A child process inherits its parent's affinity, so a new

@@ -51,9 +51,9 @@ namespace CpuCores.Config
                 byte[] array = FileEncryption.LoadDecryptedFile(key, PersistableObject.getFullPath(filename));
                 System.IO.Stream stream = new System.IO.MemoryStream();
                 stream.Write(array, 0, array.Length);
-                // The bytes are turned into text with the system default code page before XML
+                // The serializer wrote UTF-8, so the bytes are turned into text as UTF-8 before XML
                 // parsing.
-                obj = (new XmlSerializer(typeof(T))).Deserialize(XmlReader.Create(new System.IO.StringReader(System.Text.Encoding.Default.GetString(array)))) as T;
+                obj = (new XmlSerializer(typeof(T))).Deserialize(XmlReader.Create(new System.IO.StringReader(System.Text.Encoding.UTF8.GetString(array)))) as T;
             }
             catch
             {
@@ -63,7 +63,8 @@ namespace CpuCores.Config
 
         /// <summary>
         /// T selects the serializer, so it must match the runtime type of this object, or
-        /// serialization throws and nothing is written.
+        /// serialization throws and nothing is written. The file is replaced only once the XML is
+        /// complete.
         /// </summary>
         public void Save<T>(string filename) where T : CpuCores.Config.PersistableObject
         {
@@ -73,10 +74,9 @@ namespace CpuCores.Config
                 {
                     System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(getFullPath(filename)));
                 }
-                using (System.IO.FileStream fileStream = new System.IO.FileStream(getFullPath(filename), System.IO.FileMode.Create))
-                {
-                    (new XmlSerializer(typeof(T))).Serialize(fileStream, this);
-                }
+                System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+                (new XmlSerializer(typeof(T))).Serialize(memoryStream, this);
+                System.IO.File.WriteAllBytes(getFullPath(filename), memoryStream.ToArray());
             }
             catch
             {

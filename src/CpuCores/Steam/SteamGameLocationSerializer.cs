@@ -63,37 +63,37 @@ namespace CpuCores.Steam
                 {
                     ret.Add(new SteamLibrary() { Location = child.Value });
                 }
-       
-                try
-                {
-                    var config = ConfigManager.getInstance();
-                    foreach (string path in config.Internal.userLibraryPaths)
-                    {
-                        bool already_added = false;
-                        foreach (SteamLibrary lib in ret)
-                        {
-                            // Paths are compared after resolving, trimming trailing separators and
-                            // upper-casing, so "D:\Games\" and "d:\games" count as one library.
-                            if (Path.GetFullPath(new Uri(lib.Location).LocalPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).ToUpperInvariant() == Path.GetFullPath(new Uri(path).LocalPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).ToUpperInvariant())
-                            {
-                                already_added = true;
-                                break;
-                            };
-
-                        }
-                        if (!already_added)
-                        {
-                            // User-added paths are stored without a trailing separator;
-                            // EnumerateLibraries and getGameLocations add it back before use.
-                            ret.Add(new SteamLibrary() {
-                                Location = path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
-                            });
-                        }
-                    };
-                }
-                catch { } // If it doesn't work, that's okay.
             }
             catch { }
+       
+            try
+            {
+                var config = ConfigManager.getInstance();
+                foreach (string path in config.Internal.userLibraryPaths)
+                {
+                    bool already_added = false;
+                    foreach (SteamLibrary lib in ret)
+                    {
+                        // Paths are compared after resolving, trimming trailing separators and
+                        // upper-casing, so "D:\Games\" and "d:\games" count as one library.
+                        if (Path.GetFullPath(new Uri(lib.Location).LocalPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).ToUpperInvariant() == Path.GetFullPath(new Uri(path).LocalPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).ToUpperInvariant())
+                        {
+                            already_added = true;
+                            break;
+                        };
+
+                    }
+                    if (!already_added)
+                    {
+                        // User-added paths are stored without a trailing separator;
+                        // EnumerateLibraries and getGameLocations add it back before use.
+                        ret.Add(new SteamLibrary() {
+                            Location = path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
+                        });
+                    }
+                };
+            }
+            catch { } // If it doesn't work, that's okay.
             return ret;
         }
 

@@ -108,7 +108,7 @@ namespace CpuCores.Steam
         {
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.DefaultExt = ".png";
-            dialog.Filter = "All image files| *.jpg *.jpeg;*.png;*.gif|PNG Files (*.png)|*.png|JPG Files (*.jpg)|*.jpeg;*.jpg|GIF Files (*.gif)|*.gif";
+            dialog.Filter = "All image files|*.jpg;*.jpeg;*.png;*.gif|PNG Files (*.png)|*.png|JPG Files (*.jpg)|*.jpeg;*.jpg|GIF Files (*.gif)|*.gif";
 
             if (dialog.ShowDialog() == true)
             {
