@@ -944,7 +944,7 @@ namespace CpuCores
                 ConfigManager.ProcessBackgroundThread.Abort();
 
             // Undo any changes peformed by CPUCores
-            IntPtr mask = AffinityMaskCalculator.CalculateFullMask(ConfigManager.HyperThreadingInformation);
+            IntPtr mask = AffinityMaskCalculator.GetAllCoresMask(ConfigManager.HyperThreadingInformation);
 
             foreach (Process process in Process.GetProcesses())
             {
@@ -988,7 +988,7 @@ namespace CpuCores
             this.runInBackgroundCheckBox.IsChecked = false;
 
             // Undo isolation
-            IntPtr mask = AffinityMaskCalculator.CalculateFullMask(ConfigManager.HyperThreadingInformation);
+            IntPtr mask = AffinityMaskCalculator.GetAllCoresMask(ConfigManager.HyperThreadingInformation);
 
             foreach (Process process in Process.GetProcesses())
             {

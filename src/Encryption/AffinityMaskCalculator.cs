@@ -14,11 +14,6 @@ namespace Encryption
             return GetGameMask(hyperThreadingInformation, true);
         }
 
-        public static IntPtr CalculateFullMask(HyperThreadingInformation hyperThreadingInformation)
-        {
-            return GetAllCoresMask(hyperThreadingInformation);
-        }
-
         /// <summary>
         /// Every logical processor; without hyper-threads only the first thread of each core.
         /// </summary>

@@ -40,14 +40,9 @@ namespace Encryption
     {
         private const string DefaultNames = "system,idle,smss,csrss,wininit,services,lsass,winlogon,cpucores,cpucore-launcher";
 
-        public static string[] parse()
-        {
-            return DefaultNames.Split(',');
-        }
-
         public static string[] GetNames()
         {
-            return parse();
+            return DefaultNames.Split(',');
         }
     }
 }

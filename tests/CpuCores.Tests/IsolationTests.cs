@@ -15,7 +15,6 @@ namespace CpuCores.Tests
         public void MasksForAHyperThreadedCpu()
         {
             Assert.Equal(0xFF, AffinityMaskCalculator.GetAllCoresMask(HyperThreaded).ToInt64());
-            Assert.Equal(0xFF, AffinityMaskCalculator.CalculateFullMask(HyperThreaded).ToInt64());
             Assert.Equal(0xFF, AffinityMaskCalculator.GetGameMask(HyperThreaded, true).ToInt64());
             Assert.Equal(0x55, AffinityMaskCalculator.GetGameMask(HyperThreaded, false).ToInt64());
             Assert.Equal(0xFC, AffinityMaskCalculator.GetShiftedMask(true, HyperThreaded, true).ToInt64());

@@ -30,7 +30,7 @@ namespace CpuCores.Config
             wpid = getSerial();
             // Settings are keyed by the OS serial, so each computer gets its own configuration.
             Internal = Internal.Load(wpid, HyperThreadingInformation);
-            ExclusionArray = ExclusionDefaults.parse();
+            ExclusionArray = ExclusionDefaults.GetNames();
         }        
         private HyperThreadingInformation? _HyperThreadingInformation = null;
         /// <summary>
