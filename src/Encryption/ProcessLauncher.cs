@@ -34,7 +34,7 @@ namespace Encryption
         {
             ConfigManager configManager = ConfigManager.getInstance();
             ServiceManagement serviceManagement = new ServiceManagement(ServiceNames.GetNames());
-            List<KeyValuePair<int, string>> processId = new List<KeyValuePair<int, string>>();
+            List<KeyValuePair<int, string>> runningProcesses = new List<KeyValuePair<int, string>>();
             List<int> existingProcesses = new List<int>();
             // existingProcesses marks these as seen, so the watch loop only classifies later
             // arrivals. A process that ends during enumeration can throw when its name is read,
@@ -43,7 +43,7 @@ namespace Encryption
             {
                 try
                 {
-                    processId.Add(new KeyValuePair<int, string>(process.Id, process.ProcessName));
+                    runningProcesses.Add(new KeyValuePair<int, string>(process.Id, process.ProcessName));
                     existingProcesses.Add(process.Id);
                 }
                 catch
@@ -52,7 +52,7 @@ namespace Encryption
             }
             // Explicit override cores win when enabled and non-empty. Otherwise the shifted or the
             // plain game mask is used, including hyper-threads unless they are disabled.
-            ProcessBucket systemProcessBucket = new ProcessBucket {
+            ProcessBucket gameProcessBucket = new ProcessBucket {
                 AffinityMask = (!configManager.Internal.CoreOverrideToggle || (configManager.Internal.SelectedCoresOverride.Length <= 0)) ? (configManager.Internal.SteamGameCoreShift ? AffinityMaskCalculator.GetShiftedMask(true, configManager.HyperThreadingInformation, !configManager.Internal.DisableHyperThreading) : AffinityMaskCalculator.GetGameMask(configManager.HyperThreadingInformation, !configManager.Internal.DisableHyperThreading)) : AffinityMaskCalculator.FromSelectedCores(configManager.Internal.SelectedCoresOverride),
                 PriorityClass = configManager.Internal.SetGamePriority ? ProcessPriorityClass.AboveNormal : ProcessPriorityClass.Normal
             };
@@ -63,7 +63,7 @@ namespace Encryption
                 AffinityMask = configManager.Internal.NonGameProcessCoreShift ? AffinityMaskCalculator.GetShiftedMask(false, configManager.HyperThreadingInformation, !configManager.Internal.DisableHyperThreading) : AffinityMaskCalculator.GetAllCoresMask(configManager.HyperThreadingInformation)
             };
             // Only priority is set for this bucket; no affinity mask is assigned.
-            ProcessBucket killProcessBucket = new ProcessBucket {
+            ProcessBucket raisedProcessBucket = new ProcessBucket {
                 PriorityClass = ProcessPriorityClass.AboveNormal
             };
             ProcessBucket loweredProcessBucket = new ProcessBucket {
@@ -94,7 +94,7 @@ namespace Encryption
                         catch
                         {
                         }
-                        systemProcessBucket.Ids.Add(launched.Id);
+                        gameProcessBucket.Ids.Add(launched.Id);
                         existingProcesses.Add(launched.Id);
                     }
                     catch (Exception)
@@ -104,16 +104,16 @@ namespace Encryption
             }
             if (preservedIds != null)
             {
-                systemProcessBucket.Ids.AddRange(preservedIds);
+                gameProcessBucket.Ids.AddRange(preservedIds);
                 // Removing these entries stops the classifier from also placing these IDs in
                 // another bucket.
-                processId.RemoveAll(kv => preservedIds.Contains<int>(kv.Key));
+                runningProcesses.RemoveAll(kv => preservedIds.Contains<int>(kv.Key));
             }
-            AssignProcessesToBuckets(configManager, processId, ref systemProcessBucket, ref streamCoresBucket, ref greyProcessBucket, ref killProcessBucket, ref loweredProcessBucket);
-            systemProcessBucket.ApplySettings();
+            AssignProcessesToBuckets(configManager, runningProcesses, ref gameProcessBucket, ref streamCoresBucket, ref greyProcessBucket, ref raisedProcessBucket, ref loweredProcessBucket);
+            gameProcessBucket.ApplySettings();
             streamCoresBucket.ApplySettings();
             greyProcessBucket.ApplySettings();
-            killProcessBucket.ApplySettings();
+            raisedProcessBucket.ApplySettings();
             loweredProcessBucket.ApplySettings();
             if ((launchInfo != null) || (preservedIds != null))
             {
@@ -150,7 +150,7 @@ namespace Encryption
                                         // process already on the game mask counts as part of the
                                         // game. The "!steam" prefix forces it into the game
                                         // bucket.
-                                        if (newProcess.ProcessorAffinity == systemProcessBucket.AffinityMask)
+                                        if (newProcess.ProcessorAffinity == gameProcessBucket.AffinityMask)
                                         {
                                             processName = "!steam" + processName;
                                         }
@@ -165,7 +165,7 @@ namespace Encryption
                                     processList.Add(new KeyValuePair<int, string>(newProcess.Id, processName));
                                     existingProcesses.Add(newProcess.Id);
                                 }
-                                AssignProcessesToBuckets(configManager, processList, ref systemProcessBucket, ref streamCoresBucket, ref greyProcessBucket, ref killProcessBucket, ref loweredProcessBucket);
+                                AssignProcessesToBuckets(configManager, processList, ref gameProcessBucket, ref streamCoresBucket, ref greyProcessBucket, ref raisedProcessBucket, ref loweredProcessBucket);
                             }
                             catch
                             {
@@ -174,10 +174,10 @@ namespace Encryption
                             {
                                 break;
                             }
-                            systemProcessBucket.ApplySettings();
+                            gameProcessBucket.ApplySettings();
                             streamCoresBucket.ApplySettings();
                             greyProcessBucket.ApplySettings();
-                            killProcessBucket.ApplySettings();
+                            raisedProcessBucket.ApplySettings();
                             loweredProcessBucket.ApplySettings();
                             if (((App) Application.Current).ExitProcessThread)
                             {
@@ -201,15 +201,15 @@ namespace Encryption
                 // reset nor StopIsolation.
                 while (!finished && !((App) Application.Current).ExitProcessThread)
                 {
-                    if (Process.GetProcesses().Any(p => systemProcessBucket.Ids.Contains(p.Id)))
+                    if (Process.GetProcesses().Any(p => gameProcessBucket.Ids.Contains(p.Id)))
                     {
                         activeChecks++;
                         if (activeChecks == 120)
                         {
-                            systemProcessBucket.ApplySettings();
+                            gameProcessBucket.ApplySettings();
                             streamCoresBucket.ApplySettings();
                             greyProcessBucket.ApplySettings();
-                            killProcessBucket.ApplySettings();
+                            raisedProcessBucket.ApplySettings();
                             loweredProcessBucket.ApplySettings();
                         }
                         Thread.Sleep(0xfa);
@@ -217,12 +217,12 @@ namespace Encryption
                     }
                     // Every process, not only bucketed ones, is set to all cores and Normal
                     // priority. Earlier priorities are not recorded.
-                    IntPtr allPhysicalCores = AffinityMaskCalculator.GetAllCoresMask(configManager.HyperThreadingInformation);
+                    IntPtr allCores = AffinityMaskCalculator.GetAllCoresMask(configManager.HyperThreadingInformation);
                     foreach (Process process in Process.GetProcesses())
                     {
                         try
                         {
-                            process.ProcessorAffinity = allPhysicalCores;
+                            process.ProcessorAffinity = allCores;
                         }
                         catch
                         {
@@ -333,7 +333,7 @@ namespace Encryption
         /// names, then the rest. Matched entries are removed, so earlier stages win and the
         /// caller's list ends empty. Loops run over copies because the list changes inside them.
         /// </summary>
-        private static void AssignProcessesToBuckets(ConfigManager configManager, List<KeyValuePair<int, string>> processes, ref ProcessBucket systemProcessBucket, ref ProcessBucket streamCoresBucket, ref ProcessBucket greyProcessBucket, ref ProcessBucket killProcessBucket, ref ProcessBucket loweredProcessBucket)
+        private static void AssignProcessesToBuckets(ConfigManager configManager, List<KeyValuePair<int, string>> processes, ref ProcessBucket gameProcessBucket, ref ProcessBucket streamCoresBucket, ref ProcessBucket greyProcessBucket, ref ProcessBucket raisedProcessBucket, ref ProcessBucket loweredProcessBucket)
         {
             foreach (KeyValuePair<int, string> entry in processes.ToList<KeyValuePair<int, string>>())
             {
@@ -341,12 +341,12 @@ namespace Encryption
                 // game bucket.
                 if (entry.Value.ToLower().StartsWith("!steam"))
                 {
-                    systemProcessBucket.Ids.Add(entry.Key);
+                    gameProcessBucket.Ids.Add(entry.Key);
                     processes.Remove(entry);
                 }
                 else if (entry.Value.ToLower().Contains("steam"))
                 {
-                    systemProcessBucket.Ids.Add(entry.Key);
+                    gameProcessBucket.Ids.Add(entry.Key);
                     processes.Remove(entry);
                 }
             }
@@ -378,7 +378,7 @@ namespace Encryption
             {
                 if (excludedNames.Contains<string>(excludedEntry.Value.ToLower()))
                 {
-                    killProcessBucket.Ids.Add(excludedEntry.Key);
+                    raisedProcessBucket.Ids.Add(excludedEntry.Key);
                     if (!whiteList.Contains<string>(excludedEntry.Value.ToLower()))
                     {
                         greyProcessBucket.Ids.Add(excludedEntry.Key);
