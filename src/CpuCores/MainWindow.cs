@@ -90,7 +90,7 @@ namespace CpuCores
             set { configManager = value; }
         }
 
-        SteamLibraryScanner Enumarator;
+        SteamLibraryScanner steamLibraryScanner;
 
 
         // list of found steam games
@@ -132,7 +132,7 @@ namespace CpuCores
             // list if exe file app infos
             this.NonSteamGameList = new GameList(ConfigManager.Internal.NonSteamGameList.Select(serializableApplication => GameInfo.FromSerializable(serializableApplication)).OrderBy(_ => _.DisplayName).ToList(), GameListType.NonSteam, true);
 
-            this.Enumarator = new SteamLibraryScanner(this);
+            this.steamLibraryScanner = new SteamLibraryScanner(this);
 
             // The localization dictionary is merged before InitializeComponent so DynamicResource
             // texts resolve on first layout.
@@ -142,7 +142,7 @@ namespace CpuCores
 
             // Called once before the window exists to apply the theme. ShouldEnableUI is still
             // false, so no special-theme window is opened here.
-            this.aligneToLocalization(ConfigManager);
+            this.applyTheme(ConfigManager);
 
             // If the check fails the window closes without building the UI, and none of the later
             // setup runs.
@@ -152,7 +152,7 @@ namespace CpuCores
 
                 createNotifyIconBehaviour();
 
-                this.setManageTabVariables(ConfigManager.Internal.LocationTop, ConfigManager.Internal.LocationLeft, ConfigManager.Internal.LocationHeight, ConfigManager.Internal.LocationWidth);
+                this.setWindowBounds(ConfigManager.Internal.LocationTop, ConfigManager.Internal.LocationLeft, ConfigManager.Internal.LocationHeight, ConfigManager.Internal.LocationWidth);
 
                 /**
                  * Load and show the UI
@@ -187,7 +187,7 @@ namespace CpuCores
 
                 // Second call, now with ShouldEnableUI true, so a saved special theme opens its
                 // surrounding window.
-                aligneToLocalization(ConfigManager);
+                applyTheme(ConfigManager);
 
                 // if we are opened using the custom url schema
                 if(!String.IsNullOrWhiteSpace(((CpuCores.App)System.Windows.Application.Current).StartAppId))
@@ -243,7 +243,7 @@ namespace CpuCores
         /// A value of -1 or any negative value leaves that bound at its XAML default, which covers
         /// config with no saved position.
         /// </summary>
-        private void setManageTabVariables(double top = -1, double left = -1, double height = -1, double width = -1)
+        private void setWindowBounds(double top = -1, double left = -1, double height = -1, double width = -1)
         {
             if(top >= 0)
                 this.Top = top;
@@ -558,7 +558,7 @@ namespace CpuCores
 
             // If the scan finished and found no Steam games, the loop ends without removing any
             // entries, so games stored in config stay listed.
-            if (Enumarator.IsScanComplete && !Enumarator.HasSteamGames)
+            if (steamLibraryScanner.IsScanComplete && !steamLibraryScanner.HasSteamGames)
                 return;
 
             // Only one queued game is taken per round, on the UI thread, so draining N games takes
@@ -567,7 +567,7 @@ namespace CpuCores
 
             // Unverified games are removed only after the scan is complete and the queue is empty.
             // Removing them earlier would drop games that have simply not been dequeued yet.
-            if (Enumarator.GameQueue.Count <= 0 && Enumarator.IsScanComplete)
+            if (steamLibraryScanner.GameQueue.Count <= 0 && steamLibraryScanner.IsScanComplete)
             {
                 update_remove_unverified_games_Show_Games();
                 return;
@@ -587,7 +587,7 @@ namespace CpuCores
             GameInfo info_out;
 
             // TryDequeue returns false on an empty queue, and the round then does nothing.
-            if (Enumarator.GameQueue.TryDequeue(out info_out))
+            if (steamLibraryScanner.GameQueue.TryDequeue(out info_out))
             {
                 // if the game is in the xml file
                 if (!AlreadyLoadedAppIds.Contains(info_out.AppID))
@@ -1364,10 +1364,10 @@ namespace CpuCores
             ConfigManager.Internal.MetroThemeAccent = (string)((ComboBoxItem)accentComboBox.SelectedValue).Content;
             ConfigManager.Internal.MetroThemeBase = (string)((ComboBoxItem)baseThemeComboBox.SelectedValue).Content;
 
-            aligneToLocalization(ConfigManager);
+            applyTheme(ConfigManager);
         }
 
-        private void aligneToLocalization(ConfigManager configManager)
+        private void applyTheme(ConfigManager configManager)
         {
             // fill source variables
             string accent = configManager.Internal.MetroThemeAccent;
@@ -1438,7 +1438,7 @@ namespace CpuCores
                 {
                     string comboBoxSelectedAccent = (string)((ComboBoxItem)((ComboBox)sender).SelectedItem).Content;
                     ConfigManager.Internal.SpecialTheme = comboBoxSelectedAccent;
-                    this.aligneToLocalization(ConfigManager);
+                    this.applyTheme(ConfigManager);
 
                     bool specialThemeIsOff = comboBoxSelectedAccent == "None";
                     this.themeApplyButton.IsEnabled = specialThemeIsOff;
