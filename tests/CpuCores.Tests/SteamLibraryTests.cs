@@ -96,16 +96,16 @@ namespace CpuCores.Tests
         }
 
         [Fact]
-        public void MoveGameToSteamListReplacesTheMatchingEntryOnly()
+        public void UpdateStoredGameReplacesTheMatchingEntryOnly()
         {
             ConfigManager configManager = ConfigManager.getInstance();
             new GameList(new List<GameInfo>(), GameListType.Steam, true).Add(new GameInfo { AppID = "6000", DisplayName = "Old name" });
             new GameList(new List<GameInfo>(), GameListType.NonSteam, true).Add(new GameInfo { AppID = "", DisplayName = "tool", LargeImageLocation = "old.png" });
 
-            configManager.MoveGameToSteamList(new GameInfo { AppID = "6000", DisplayName = "New name" });
-            configManager.MoveGameToSteamList(new GameInfo { AppID = "", DisplayName = "tool", LargeImageLocation = "new.png" });
+            configManager.UpdateStoredGame(new GameInfo { AppID = "6000", DisplayName = "New name" });
+            configManager.UpdateStoredGame(new GameInfo { AppID = "", DisplayName = "tool", LargeImageLocation = "new.png" });
             configManager.Internal.LocationLeft = 77;
-            configManager.MoveGameToSteamList(new GameInfo { AppID = "", DisplayName = "unknown" });
+            configManager.UpdateStoredGame(new GameInfo { AppID = "", DisplayName = "unknown" });
 
             Internal saved = Saved();
             Assert.Equal("New name", saved.SteamGameList.Single(application => application.AppID == "6000").DisplayName);

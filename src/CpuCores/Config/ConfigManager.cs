@@ -79,8 +79,8 @@ namespace CpuCores.Config
                         managementObject,
                         propertyData
                     })
-                    .Where(param0 => param0.propertyData.Name == "SerialNumber")
-                    .Select(param0 => (String)param0.propertyData.Value)
+                    .Where(entry => entry.propertyData.Name == "SerialNumber")
+                    .Select(entry => (String)entry.propertyData.Value)
                     .FirstOrDefault();
             } catch { serial = "NOT_FOUND"; }
 
@@ -171,7 +171,7 @@ namespace CpuCores.Config
         /// the non-Steam list by DisplayName; the entry is not moved between lists, and with no
         /// match nothing is saved.
         /// </summary>
-        internal void MoveGameToSteamList(GameInfo gameInfo)
+        internal void UpdateStoredGame(GameInfo gameInfo)
         {
             var list = Internal.SteamGameList;
             var sa = list.FirstOrDefault(serializableApplication => serializableApplication.AppID == gameInfo.AppID);

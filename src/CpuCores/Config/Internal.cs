@@ -13,7 +13,7 @@ namespace CpuCores.Config
     [Serializable]
     public class Internal : PersistableObject
     {
-        private static readonly string string_0 = "cpucores.data";
+        private static readonly string SettingsFileName = "cpucores.data";
 
         /// <summary>
         /// Creates one flag per logical core. The parameterless constructor leaves both arrays
@@ -266,7 +266,7 @@ namespace CpuCores.Config
             Internal tempIternal = null;
             try
             {
-                tempIternal = LoadEncrypted<Internal>(string_0, key);
+                tempIternal = LoadEncrypted<Internal>(SettingsFileName, key);
             }
             catch
             {
@@ -280,7 +280,7 @@ namespace CpuCores.Config
 
         public void Save(string key)
         {
-            SaveEncrypted<Internal>(string_0, key);
+            SaveEncrypted<Internal>(SettingsFileName, key);
             return;
         }
 

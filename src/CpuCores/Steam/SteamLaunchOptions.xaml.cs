@@ -96,7 +96,7 @@ namespace CpuCores.Steam
             }
 
             // The game is handed over even when nothing was changed.
-            ConfigManager.MoveGameToSteamList(this.GameInfo);
+            ConfigManager.UpdateStoredGame(this.GameInfo);
             this.Close();
         }
 
@@ -134,7 +134,7 @@ namespace CpuCores.Steam
             }
 
 
-            ConfigManager.MoveGameToSteamList(GameInfo);
+            ConfigManager.UpdateStoredGame(GameInfo);
             this.Close();
         }
     }
