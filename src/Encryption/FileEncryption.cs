@@ -42,17 +42,16 @@ namespace Encryption
 			MemoryStream memoryStream = new MemoryStream();
 			try
 			{
-				UnicodeEncoding unicodeEncoding = new UnicodeEncoding();
-				byte[] array = unicodeEncoding.GetBytes(key);
+				byte[] keyBytes = Encoding.Unicode.GetBytes(key);
 				// The UTF-16 key bytes are cut or zero-padded to exactly 32 bytes to fit the
 				// 256-bit key. A 10-character key gives 20 bytes plus 12 zeros. Characters after
 				// the 16th have no effect.
-				Array.Resize<byte>(ref array, 32);
+				Array.Resize(ref keyBytes, 32);
 				RijndaelManaged rijndaelManaged = new RijndaelManaged();
 				rijndaelManaged.Mode = CipherMode.CBC;
 				rijndaelManaged.KeySize = 256;
 				rijndaelManaged.Padding = PaddingMode.PKCS7;
-				ICryptoTransform transform = rijndaelManaged.CreateDecryptor(array, Encoding.ASCII.GetBytes(FileEncryption.CipherIv));
+				ICryptoTransform transform = rijndaelManaged.CreateDecryptor(keyBytes, Encoding.ASCII.GetBytes(FileEncryption.CipherIv));
 				CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
 				cryptoStream.Write(encryptedData, 0, encryptedData.Length);
 				cryptoStream.Close();
@@ -71,19 +70,18 @@ namespace Encryption
 			// FileMode.Create truncates the file before encryption starts, so a failure part-way
 			// leaves it empty or partial. True is returned only after the cipher stream closes.
 			FileStream fileStream = new FileStream(path, FileMode.Create);
-			byte[] array = data.ToArray();
+			byte[] plainBytes = data.ToArray();
 			try
 			{
-				UnicodeEncoding unicodeEncoding = new UnicodeEncoding();
-				byte[] array2 = unicodeEncoding.GetBytes(key);
-				Array.Resize<byte>(ref array2, 32);
+				byte[] keyBytes = Encoding.Unicode.GetBytes(key);
+				Array.Resize(ref keyBytes, 32);
 				RijndaelManaged rijndaelManaged = new RijndaelManaged();
 				rijndaelManaged.Mode = CipherMode.CBC;
 				rijndaelManaged.KeySize = 256;
 				rijndaelManaged.Padding = PaddingMode.PKCS7;
-				ICryptoTransform transform = rijndaelManaged.CreateEncryptor(array2, Encoding.ASCII.GetBytes(FileEncryption.CipherIv));
+				ICryptoTransform transform = rijndaelManaged.CreateEncryptor(keyBytes, Encoding.ASCII.GetBytes(FileEncryption.CipherIv));
 				CryptoStream cryptoStream = new CryptoStream(fileStream, transform, CryptoStreamMode.Write);
-				cryptoStream.Write(array, 0, array.Length);
+				cryptoStream.Write(plainBytes, 0, plainBytes.Length);
 				cryptoStream.Close();
 				result = true;
 			}
