@@ -324,12 +324,10 @@ namespace CpuCores
 
             foreach(KeyValuePair<string, string> keyValuePair in getAvailableCultures())
             {
-                ItemCollection comboBoxLanguageItemCollection = languageComboBox.Items;
-
                 ComboBoxItem comboBoxItem = new ComboBoxItem();
                 comboBoxItem.Content = keyValuePair.Key;
 
-                comboBoxLanguageItemCollection.Add(comboBoxItem);
+                languageComboBox.Items.Add(comboBoxItem);
             }
             // First throws if the saved culture code is not in the list. Selecting it raises
             // Language_SelectionChanged, which reloads the dictionary.
@@ -618,7 +616,7 @@ namespace CpuCores
             {
                 // ToList copies the matches first, so removing items does not change the sequence
                 // while it is being enumerated.
-                foreach (GameInfo gameInfo in this.GamesList.Where((GameInfo gameInfo) => !gameInfo.InstallationVerified).ToList<GameInfo>())
+                foreach (GameInfo gameInfo in this.GamesList.Where((GameInfo gameInfo) => !gameInfo.InstallationVerified).ToList())
                 {
                     this.GamesList.RemoveItem(gameInfo);
                 }
@@ -677,7 +675,7 @@ namespace CpuCores
 
         private void sortGames()
         {
-            this.GamesList = new GameList(this.GamesList.OrderByDescending((GameInfo gameInfo) => gameInfo.Favorite).ThenBy((GameInfo gameInfo) => gameInfo.DisplayName).ToList<GameInfo>(), GameListType.Steam, true);
+            this.GamesList = new GameList(this.GamesList.OrderByDescending((GameInfo gameInfo) => gameInfo.Favorite).ThenBy((GameInfo gameInfo) => gameInfo.DisplayName).ToList(), GameListType.Steam, true);
 
             this.gamesListBox.ItemsSource = null;
             this.gamesListBox.ItemsSource = this.GamesList;
@@ -1470,7 +1468,7 @@ namespace CpuCores
 
         private List<KeyValuePair<String, String>> getAvailableCultures()
         {
-            List<KeyValuePair<string, string>> kvp = new List<KeyValuePair<string, string>>
+            return new List<KeyValuePair<string, string>>
             {
                 new KeyValuePair<string, string>("English", "EN"),
                 new KeyValuePair<string, string>("Deutsch (German)", "DE"),
@@ -1499,7 +1497,6 @@ namespace CpuCores
                 new KeyValuePair<string, string>("Português (Portuguese)", "PT-PT"),
                 new KeyValuePair<string, string>("Português - Brasil (Portuguese - Brazil)", "PT-BR")
             };
-            return kvp;
         }
 
         private void Button_Scan_Toggle_Click(object sender, RoutedEventArgs e)
@@ -1534,7 +1531,7 @@ namespace CpuCores
 
                     // The config list is replaced with a copy of the observable list and saved at
                     // once, so additions survive a crash.
-                    this.ConfigManager.Internal.ProbeDetectionList = this.ScanList.ToList<string>();
+                    this.ConfigManager.Internal.ProbeDetectionList = this.ScanList.ToList();
 
                     this.ConfigManager.Save();
                 }
@@ -1583,7 +1580,7 @@ namespace CpuCores
             {
                 this.ScanList.Remove(selectedName);
 
-                this.ConfigManager.Internal.ProbeDetectionList = this.ScanList.ToList<string>();
+                this.ConfigManager.Internal.ProbeDetectionList = this.ScanList.ToList();
 
                 this.ConfigManager.Save();
             }
@@ -1648,8 +1645,7 @@ namespace CpuCores
                             // on the UI thread. Invoke blocks this thread until they finish.
                             this.Dispatcher.Invoke((Action)(() => // only in main thread
                             {
-                                string gameExePath = "";
-                                new ProcessLauncher(gameExePath, null, new int[] { process.Id });
+                                new ProcessLauncher("", null, new int[] { process.Id });
 
                                 // Passing true stops the scan after the first match, so one
                                 // detected program starts one isolation. Abort is called on this

@@ -107,7 +107,7 @@ namespace Encryption
                 gameProcessBucket.Ids.AddRange(preservedIds);
                 // Removing these entries stops the classifier from also placing these IDs in
                 // another bucket.
-                runningProcesses.RemoveAll(kv => preservedIds.Contains<int>(kv.Key));
+                runningProcesses.RemoveAll(kv => preservedIds.Contains(kv.Key));
             }
             AssignProcessesToBuckets(configManager, runningProcesses, ref gameProcessBucket, ref streamCoresBucket, ref greyProcessBucket, ref raisedProcessBucket, ref loweredProcessBucket);
             gameProcessBucket.ApplySettings();
@@ -184,7 +184,7 @@ namespace Encryption
                                 break;
                             }
                         }
-                        Thread.Sleep(0xfa);
+                        Thread.Sleep(250);
                     }
                 }
                 catch
@@ -212,7 +212,7 @@ namespace Encryption
                             raisedProcessBucket.ApplySettings();
                             loweredProcessBucket.ApplySettings();
                         }
-                        Thread.Sleep(0xfa);
+                        Thread.Sleep(250);
                         continue;
                     }
                     // Every process, not only bucketed ones, is set to all cores and Normal
@@ -298,19 +298,19 @@ namespace Encryption
                         {
                             using (ManagementObjectCollection results = searcher.Get())
                             {
-                                using (IEnumerator<PathHolder<string>> enumerator = results.Cast<ManagementObject>().Where<ManagementObject>(delegate (ManagementObject managementObject) {
+                                using (IEnumerator<string> enumerator = results.Cast<ManagementObject>().Where(delegate (ManagementObject managementObject) {
                                             // WMI reports ProcessId as uint32, hence the unboxing
                                             // cast. The query returns every process and is
                                             // filtered here. A null ExecutablePath throws in
                                             // ToLower, which leaves matches false.
                                             return process.Id == ((uint) managementObject["ProcessId"]);
-                                        }).Select<ManagementObject, PathHolder<string>>(delegate (ManagementObject managementObject) {
-                                            return new PathHolder<string>((string) managementObject["ExecutablePath"]);
+                                        }).Select(delegate (ManagementObject managementObject) {
+                                            return (string) managementObject["ExecutablePath"];
                                         }).GetEnumerator())
                                 {
                                     while (enumerator.MoveNext())
                                     {
-                                        if (enumerator.Current.Path.ToLower().Contains(gamePath.ToLower()))
+                                        if (enumerator.Current.ToLower().Contains(gamePath.ToLower()))
                                         {
                                             matches = true;
                                             break;
@@ -335,7 +335,7 @@ namespace Encryption
         /// </summary>
         private static void AssignProcessesToBuckets(ConfigManager configManager, List<KeyValuePair<int, string>> processes, ref ProcessBucket gameProcessBucket, ref ProcessBucket streamCoresBucket, ref ProcessBucket greyProcessBucket, ref ProcessBucket raisedProcessBucket, ref ProcessBucket loweredProcessBucket)
         {
-            foreach (KeyValuePair<int, string> entry in processes.ToList<KeyValuePair<int, string>>())
+            foreach (KeyValuePair<int, string> entry in processes.ToList())
             {
                 // Both branches route alike: any name containing "steam", marked or not, joins the
                 // game bucket.
@@ -352,7 +352,7 @@ namespace Encryption
             }
             if (configManager.Internal.StreamSupport)
             {
-                foreach (KeyValuePair<int, string> streamEntry in processes.ToList<KeyValuePair<int, string>>())
+                foreach (KeyValuePair<int, string> streamEntry in processes.ToList())
                 {
                     if (streamEntry.Value.ToLower().Contains(configManager.Internal.StreamProcessName.ToLower()))
                     {
@@ -373,25 +373,25 @@ namespace Encryption
             string[] excludedNames = ExcludedProcessNames.GetNames();
             string[] severeNames = SevereProcessNames.GetNames();
             string[] browserPrefixes = WebBrowserPrefixes.GetNames();
-            string[] whiteList = ExclusionDefaults.GetNames().ToList<string>().Concat<string>(configManager.Internal.ProcessWhiteList).ToArray<string>();
-            foreach (KeyValuePair<int, string> excludedEntry in processes.ToList<KeyValuePair<int, string>>())
+            string[] whiteList = ExclusionDefaults.GetNames().Concat(configManager.Internal.ProcessWhiteList).ToArray();
+            foreach (KeyValuePair<int, string> excludedEntry in processes.ToList())
             {
-                if (excludedNames.Contains<string>(excludedEntry.Value.ToLower()))
+                if (excludedNames.Contains(excludedEntry.Value.ToLower()))
                 {
                     raisedProcessBucket.Ids.Add(excludedEntry.Key);
-                    if (!whiteList.Contains<string>(excludedEntry.Value.ToLower()))
+                    if (!whiteList.Contains(excludedEntry.Value.ToLower()))
                     {
                         greyProcessBucket.Ids.Add(excludedEntry.Key);
                     }
                     processes.Remove(excludedEntry);
                 }
             }
-            foreach (KeyValuePair<int, string> severeEntry in processes.ToList<KeyValuePair<int, string>>())
+            foreach (KeyValuePair<int, string> severeEntry in processes.ToList())
             {
-                if (severeNames.Contains<string>(severeEntry.Value.ToLower()))
+                if (severeNames.Contains(severeEntry.Value.ToLower()))
                 {
                     loweredProcessBucket.Ids.Add(severeEntry.Key);
-                    if (!whiteList.Contains<string>(severeEntry.Value.ToLower()))
+                    if (!whiteList.Contains(severeEntry.Value.ToLower()))
                     {
                         greyProcessBucket.Ids.Add(severeEntry.Key);
                     }
@@ -413,9 +413,9 @@ namespace Encryption
             }
             // Whatever is left takes the grey mask. Whitelisted names get no bucket and are left
             // as they are.
-            foreach (KeyValuePair<int, string> remainingEntry in processes.ToList<KeyValuePair<int, string>>())
+            foreach (KeyValuePair<int, string> remainingEntry in processes.ToList())
             {
-                if (!whiteList.Contains<string>(remainingEntry.Value.ToLower()))
+                if (!whiteList.Contains(remainingEntry.Value.ToLower()))
                 {
                     greyProcessBucket.Ids.Add(remainingEntry.Key);
                 }

@@ -151,7 +151,7 @@ namespace CpuCores.Config
         [System.Xml.Serialization.XmlIgnore]
         public List<string> ProcessWhiteList
         {
-            get { return _ProcessWhiteList.ToList<string>(); }
+            get { return _ProcessWhiteList.ToList(); }
             set { _ProcessWhiteList = value.ToArray(); }
         }
 
@@ -217,7 +217,7 @@ namespace CpuCores.Config
         [System.Xml.Serialization.XmlIgnore]
         public List<SteamLaunchSetting> SteamLaunchSettings
         {
-            get { return _SteamLaunchSettings.ToList<SteamLaunchSetting>(); }
+            get { return _SteamLaunchSettings.ToList(); }
             set { _SteamLaunchSettings = value.ToArray(); }
         }
 
@@ -230,7 +230,7 @@ namespace CpuCores.Config
         [System.Xml.Serialization.XmlIgnore]
         public List<string> ProbeDetectionList
         {
-            get { return _ProbeDetectionList.ToList<string>(); }
+            get { return _ProbeDetectionList.ToList(); }
             set { _ProbeDetectionList = value.ToArray(); }
         }
 
@@ -238,7 +238,7 @@ namespace CpuCores.Config
         [System.Xml.Serialization.XmlIgnore]
         public List<SerializableApplication> SteamGameList
         {
-            get { return _SteamGameList.ToList<SerializableApplication>(); }
+            get { return _SteamGameList.ToList(); }
             set { _SteamGameList = value.ToArray(); }
         }
 
@@ -246,7 +246,7 @@ namespace CpuCores.Config
         [System.Xml.Serialization.XmlIgnore]
         public List<SerializableApplication> NonSteamGameList
         {
-            get { return _NonSteamGameList.ToList<SerializableApplication>(); }
+            get { return _NonSteamGameList.ToList(); }
             set { _NonSteamGameList = value.ToArray(); }
         }
 
@@ -281,7 +281,6 @@ namespace CpuCores.Config
         public void Save(string key)
         {
             SaveEncrypted<Internal>(SettingsFileName, key);
-            return;
         }
 
     }

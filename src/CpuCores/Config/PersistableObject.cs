@@ -23,8 +23,7 @@ namespace CpuCores.Config
         /// </summary>
         public static T Load<T>(string filename) where T : CpuCores.Config.PersistableObject, new()
         {
-            T obj;
-            obj = default(T);
+            T obj = default(T);
             try
             {
                 using (System.IO.Stream stream = System.IO.File.OpenRead(getFullPath(filename)))
@@ -44,8 +43,7 @@ namespace CpuCores.Config
         /// </summary>
         public static T LoadEncrypted<T>(string filename, string key) where T : CpuCores.Config.PersistableObject, new()
         {
-            T obj;
-            obj = default(T);
+            T obj = default(T);
             try
             {
                 byte[] array = FileEncryption.LoadDecryptedFile(key, PersistableObject.getFullPath(filename));

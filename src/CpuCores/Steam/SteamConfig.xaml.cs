@@ -73,8 +73,7 @@ namespace CpuCores.Steam
             {
                 // Everything after the first space is the path, so spaces inside the path are
                 // kept. For example, "3, d:\my games\" gives "d:\my games\".
-                var p = info.Substring(info.IndexOf(" ") + 1);
-                paths.Add(p);
+                paths.Add(info.Substring(info.IndexOf(" ") + 1));
             }
             ConfigManager.Internal.userLibraryPaths = paths.ToArray();
             ConfigManager.Save();

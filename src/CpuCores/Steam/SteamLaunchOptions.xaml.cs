@@ -112,8 +112,7 @@ namespace CpuCores.Steam
 
             if (dialog.ShowDialog() == true)
             {
-                String filename = dialog.FileName;
-                ImageBox.Text = filename;
+                ImageBox.Text = dialog.FileName;
             }
         }
 
