@@ -31,10 +31,7 @@ namespace CpuCores.XAML
             InitializeComponent();
             // The polling thread starts before the theme switch, so it runs even if the
             // achievement call throws.
-            _Thread = new Thread(new ThreadStart(() =>
-            {
-                ThreadProc();
-            }));
+            _Thread = new Thread(ThreadProc);
             _Thread.Start();
             try
             {
